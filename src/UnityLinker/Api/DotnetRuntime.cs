@@ -1,0 +1,8 @@
+namespace Unity.Linker.Api
+{
+    public enum DotnetRuntime
+    {
+        Mono,
+        CoreCLR
+    }
+}

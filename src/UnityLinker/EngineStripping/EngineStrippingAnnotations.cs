@@ -1,0 +1,9 @@
+namespace Unity.Linker.EngineStripping
+{
+    class EngineStrippingAnnotations
+    {
+        public EngineStrippingAnnotations(UnityLinkContext context)
+        {
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Unity.Linker
+{
+    public enum StubAction
+    {
+        None,
+        IfNotUsed
+    }
+}
