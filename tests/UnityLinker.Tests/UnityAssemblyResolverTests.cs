@@ -73,9 +73,12 @@ namespace Unity.Linker.Tests
             context.AllowedAssembliesOnly = true;
             resolver.AddSearchDirectory(output);
             var cecil = Path.Combine(output, "Mono.Cecil.dll");
-            resolver.AddAllowedAssemblyPath(new NPath[] { Path.Combine(output, "UnityLinker.dll") });
+            var linker = Path.Combine(output, "UnityLinker.dll");
+            resolver.AddAllowedAssemblyPath(new NPath[] { linker });
 
-            Assert.Equal("UnityLinker", resolver.Resolve(Name("UnityLinker")).Name.Name);
+            var resolved = resolver.Resolve(Name("UnityLinker"));
+            Assert.Equal(linker, resolved.MainModule.FileName);
+            Assert.Same(resolved, resolver.ResolveFromPath(linker, new ReaderParameters()));
             Assert.Throws<AssemblyResolutionException>(() => resolver.Resolve(Name("Mono.Cecil")));
             Assert.Throws<AssemblyResolutionException>(() => resolver.ResolveFromPath(cecil, new ReaderParameters()));
             Assert.Throws<AssemblyResolutionException>(() => resolver.ResolveFromPathNoCache(cecil, new ReaderParameters()));
