@@ -11,6 +11,8 @@ namespace Unity.Linker.Tests
         readonly UnityAnnotationStore store = new UnityAnnotationStore(new UnityLinkContext());
         readonly TypeDefinition type = new TypeDefinition("N", "A", TypeAttributes.Public);
         readonly TypeDefinition other = new TypeDefinition("N", "B", TypeAttributes.Public);
+        readonly AssemblyDefinition assembly =
+            AssemblyDefinition.CreateAssembly(new AssemblyNameDefinition("A", new Version(1, 0)), "A", ModuleKind.Dll);
 
         [Fact]
         public void DependencyReasonsCarryTheirKindAndSource()
@@ -40,7 +42,6 @@ namespace Unity.Linker.Tests
         [Fact]
         public void TheLinkersAnnotationsAreShownReadOnly()
         {
-            var assembly = AssemblyDefinition.CreateAssembly(new AssemblyNameDefinition("A", new Version(1, 0)), "A", ModuleKind.Dll);
             var method = new MethodDefinition("M", MethodAttributes.Virtual, type);
             var @override = new MethodDefinition("M", MethodAttributes.Virtual, other);
             store.Mark(type, UnityDependencyInfo.Todo);
@@ -74,7 +75,6 @@ namespace Unity.Linker.Tests
         [Fact]
         public void SerializedTypesInterfacesAndCopiedAssembliesAreRecorded()
         {
-            var assembly = AssemblyDefinition.CreateAssembly(new AssemblyNameDefinition("A", new Version(1, 0)), "A", ModuleKind.Dll);
             store.AddSerializedType(type);
             store.AddOverridableWindowsRuntimeInterface(other);
             store.AddCopiedAssemblyRequiringSaveToRemoveSecurityAttributes(assembly);
