@@ -24,7 +24,7 @@ namespace Unity.Linker
 
         readonly HashSet<TypeDefinition> serializedTypes = new HashSet<TypeDefinition>();
 
-        readonly List<AssemblyDefinition> copiedAssembliesRequringSaveToRemoveSecurityAttributes =
+        readonly List<AssemblyDefinition> copiedAssembliesRequiringSaveToRemoveSecurityAttributes =
             new List<AssemblyDefinition>();
 
         public UnityAnnotationStore(UnityLinkContext context) : base(context)
@@ -79,7 +79,7 @@ namespace Unity.Linker
 
         public void AddCopiedAssemblyRequiringSaveToRemoveSecurityAttributes(AssemblyDefinition assembly)
         {
-            copiedAssembliesRequringSaveToRemoveSecurityAttributes.Add(assembly);
+            copiedAssembliesRequiringSaveToRemoveSecurityAttributes.Add(assembly);
         }
 
         public void AddOverridableWindowsRuntimeInterface(TypeDefinition type)
@@ -104,7 +104,7 @@ namespace Unity.Linker
 
         public ReadOnlyCollection<AssemblyDefinition> GetCopiedAssembliesRequiringSaveToRemoveSecurityAttributes()
         {
-            return copiedAssembliesRequringSaveToRemoveSecurityAttributes.AsReadOnly();
+            return copiedAssembliesRequiringSaveToRemoveSecurityAttributes.AsReadOnly();
         }
 
         public ReadOnlyCollection<InterfaceImplementorInformation> GetImplementors(TypeDefinition @interface)
