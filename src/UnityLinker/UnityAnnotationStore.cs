@@ -109,8 +109,8 @@ namespace Unity.Linker
 
         public ReadOnlyCollection<InterfaceImplementorInformation> GetImplementors(TypeDefinition @interface)
         {
-            return implementorsOfInterfaces.TryGetValue(@interface, out var implementorLists)
-                ? implementorLists.AsReadOnly()
+            return implementorsOfInterfaces.TryGetValue(@interface, out var implementors)
+                ? implementors.AsReadOnly()
                 : null;
         }
 
