@@ -62,7 +62,7 @@ namespace Unity.Linker
 
                 AddAndCacheAssembly(name.Name, asm);
             }
-            catch (AssemblyResolutionException) // Exception from From Cecil's API
+            catch (AssemblyResolutionException) // Exception from Cecil's API
             {
                 if (IgnoreUnresolved || ShouldIgnoreMissingCoreClrAssembly(name)) //If we chose to ignore unresolved, swallow the exception.
                 {
